@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using BepInEx.Configuration;
 using Xunit;
 
@@ -7,10 +6,9 @@ namespace TeleporterScanner.Tests
 {
     public class LoadTests : PluginTest
     {
-        static bool Setting(TeleporterScannerPlugin p, string field)
+        bool Setting(string field)
         {
-            FieldInfo f = typeof(TeleporterScannerPlugin).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
-            return ((ConfigEntry<bool>)f.GetValue(p)).Value;
+            return ((ConfigEntry<bool>)Field(plugin, field)).Value;
         }
 
         [Fact]
@@ -25,8 +23,9 @@ namespace TeleporterScanner.Tests
             Assert.Contains("# Default value: True\nRadarWhenTeleporterCharged = True", config);
             Assert.Contains("## If an object has no picture, draw a small image of its real 3D model", config);
             Assert.Contains("# Default value: False\nUse3DModelsWhenNoPicture = False", config);
-            Assert.False(Setting(plugin, "showIcons"));
-            Assert.True(Setting(plugin, "radarOnCharge"));
+            Assert.False(Setting("showIcons"));
+            Assert.True(Setting("radarOnCharge"));
+            Assert.Contains("[Info   :TeleporterScanner] Loaded 37 pictures.", screen.ToString());
             Assert.Contains("[Info   :TeleporterScanner] TeleporterScanner 2.5 loaded!", screen.ToString());
         }
     }

@@ -1,6 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using RoR2;
+using TeleporterScanner.Example;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Networking;
 using Xunit;
 
 // The stand-ins keep the engine's and the game's state in statics, so tests run one at a time.
@@ -39,16 +45,35 @@ namespace TeleporterScanner.Tests
             File.AppendAllText(ConfigPath, "[General]\n" + key + " = " + value + "\n");
         }
 
-        /// <summary>Adds the plug-in to a GameObject, as the loader does.</summary>
         protected void Load()
         {
-            plugin = new GameObject("BepInEx_Manager").AddComponent<TeleporterScannerPlugin>();
+            plugin = (TeleporterScannerPlugin)Host.LoadPlugin();
         }
 
-        public virtual void Dispose()
+        /// <summary>Reads a private field of the plug-in or of one of its rows.</summary>
+        protected static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        /// <summary>The icon of the panel's row with that name, as the last rebuild left it.</summary>
+        protected Texture RowIcon(string name)
+        {
+            var rows = ((System.Collections.IEnumerable)Field(plugin, "entries")).Cast<object>();
+            return (Texture)Field(rows.Single(r => (string)Field(r, "Name") == name), "Icon");
+        }
+
+        public void Dispose()
         {
             // Destroying the plug-in removes its handler from the game's static charged event.
             if (plugin != null) UnityEngine.Object.Destroy(plugin.gameObject);
+            foreach (PurchaseInteraction p in InstanceTracker.GetInstancesList<PurchaseInteraction>().ToList())
+                UnityEngine.Object.Destroy(p.gameObject);
+            Language.strings.Clear();
+            LocalUserManager.localUsers.Clear();
+            Addressables.held.Clear();
+            Resources.held.Clear();
+            NetworkServer.active = false;
             Console.SetOut(oldConsole);
             Directory.SetCurrentDirectory(oldFolder);
             Directory.Delete(folder, true);
