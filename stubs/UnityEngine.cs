@@ -384,8 +384,11 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
         public static GUISkin skin = new GUISkin();
-        // The console is the screen: each label is written as it is drawn.
-        public static void Label(Rect position, string text, GUIStyle style) { Console.WriteLine(text); }
+        // The console is the screen: each label is written when it is drawn, on a Repaint event.
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+            if (Event.current.type == EventType.Repaint) Console.WriteLine(text);
+        }
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
     }

@@ -13,7 +13,7 @@ namespace TeleporterScanner.Tests
         {
             Host.SetUpStage();
             Load();
-            Host.Run(plugin.gameObject, 0.5f);
+            Run(0.5f);
 
             var pictures = (Dictionary<string, Texture2D>)Field(plugin, "pictures");
             Assert.Same(pictures["equipment_drone"], RowIcon("Equipment Drone"));
@@ -21,6 +21,20 @@ namespace TeleporterScanner.Tests
             // (0.95, 0.85, 0.20), moved a quarter of the way to white.
             Assert.Null(RowIcon("Cleansing Pool"));
             Assert.Contains("<b><color=#F5E266>1×</color></b>  Cleansing Pool", screen.ToString());
+        }
+
+        [Fact]
+        public void RowWithNoPictureGetsARendered96x96IconWith3DModelsOn()
+        {
+            SaveSetting("Use3DModelsWhenNoPicture", true);
+            Host.SetUpStage();
+            Load();
+            Run(1f);
+
+            Texture icon = RowIcon("Cleansing Pool");
+            Assert.IsType<RenderTexture>(icon);
+            Assert.Equal(96, icon.width);
+            Assert.Equal(96, icon.height);
         }
 
         // Each case is decided by the order of the rules: a later rule would match it too.

@@ -50,6 +50,17 @@ namespace TeleporterScanner.Tests
             plugin = (TeleporterScannerPlugin)Host.LoadPlugin();
         }
 
+        /// <summary>
+        /// Runs frames and gives the text of each label that the last one drew. Each label is drawn
+        /// twice, its shadow first, so every second line is kept.
+        /// </summary>
+        protected string[] Run(float seconds)
+        {
+            screen.GetStringBuilder().Clear();
+            Host.Run(plugin.gameObject, seconds);
+            return screen.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Where((line, i) => i % 2 == 0).ToArray();
+        }
+
         /// <summary>Reads a private field of the plug-in or of one of its rows.</summary>
         protected static object Field(object owner, string name)
         {

@@ -47,8 +47,8 @@ namespace TeleporterScanner.Example
         {
             TextWriter screen = Console.Out;
             Console.SetOut(TextWriter.Null);
-            for (float t = FrameTime; t < seconds; t += FrameTime) Frame(plugin);
-            Console.SetOut(screen);
+            try { for (float t = FrameTime; t < seconds; t += FrameTime) Frame(plugin); }
+            finally { Console.SetOut(screen); }
             Frame(plugin);
         }
 
