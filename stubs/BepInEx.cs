@@ -17,13 +17,11 @@ namespace BepInEx
     {
         public string GUID { get; private set; }
         public string Name { get; private set; }
-        public Version Version { get; private set; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
         }
     }
 

@@ -204,7 +204,7 @@ namespace UnityEngine
         // Row-major: element (row, column) is m[row * 4 + column].
         readonly float[] m;
         Matrix4x4(float[] m) { this.m = m; }
-        public float this[int row, int column] { get { return m[row * 4 + column]; } }
+        float this[int row, int column] { get { return m[row * 4 + column]; } }
 
         public static Matrix4x4 Translate(Vector3 v)
         {
