@@ -73,10 +73,9 @@ namespace TeleporterScanner.Example
             part.transform.parent = stage.teleporter.transform;
 
             GameObject body = new GameObject("PlayerBody");
-            body.AddComponent<CharacterBody>();
+            LocalUserManager.localUsers.Add(new LocalUser { cachedBody = body.AddComponent<CharacterBody>() });
             stage.player = body.AddComponent<InteractionDriver>();
             stage.player.aimedObject = part;
-            LocalUserManager.localUsers.Add(new LocalUser { cachedBody = body.GetComponent<CharacterBody>() });
 
             for (int i = 0; i < 3; i++) AddObject("Chest1", "CHEST1_NAME", "Chest");
             for (int i = 0; i < 2; i++) AddObject("Chest2", "CHEST2_NAME", "Large Chest");
