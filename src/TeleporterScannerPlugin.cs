@@ -55,7 +55,7 @@ namespace TeleporterScanner
         GameObject scannerPrefab;
         int total;
         bool panelVisible;
-        float nextScan, nextRebuild, nextPreload;
+        float nextLookCheck, nextRebuild, nextPreload;
         GUIStyle textStyle, headerStyle, shadowStyle, headerShadowStyle;
         Camera previewCamera;
         Light previewLight;
@@ -181,9 +181,9 @@ namespace TeleporterScanner
                 nextRebuild = now + 0.5f;
                 Rebuild();
             }
-            if (now >= nextScan)
+            if (now >= nextLookCheck)
             {
-                nextScan = now + 0.2f;
+                nextLookCheck = now + 0.2f;
                 panelVisible = IsLookingAtTeleporter();
             }
         }
